@@ -76,7 +76,7 @@ namespace KBeAutraWCF
                 using (var stream = cliente.GetStream())
                 {
                     string via = null;
-                    for (int registro = Byte(stream); registro != 0x0C; registro = Byte(stream))
+                    for (int registro = stream.ReadByte(); registro != 0x0C; registro = stream.ReadByte())
                     {
                         switch (registro)
                         {
@@ -92,7 +92,7 @@ namespace KBeAutraWCF
                     string baseDatos = new Uri(via).AbsolutePath.Trim('/');
                     using (var servicio = new Servicio(Path.Combine(carpeta, baseDatos + ".db"), baseDatos, usuarios))
                     {
-                        for (int registro = Byte(stream); registro == 0x06; registro = Byte(stream))
+                        for (int registro = stream.ReadByte(); registro == 0x06; registro = stream.ReadByte())
                         {
                             Message request = encoder.ReadMessage(new ArraySegment<byte>(Bytes(stream, Size(stream))), Buffers);
                             ArraySegment<byte> reply = encoder.WriteMessage(Despachar(servicio, request), int.MaxValue, Buffers);
@@ -157,11 +157,6 @@ namespace KBeAutraWCF
         private static DataContractSerializer Serializador(Type tipo, string nombre)
         {
             return new DataContractSerializer(tipo, nombre, Ns, Conocidos);
-        }
-
-        private static int Byte(Stream stream)
-        {
-            return stream.ReadByte();
         }
 
         private static byte[] Bytes(Stream stream, int count)
