@@ -86,6 +86,7 @@ namespace KBeAutraBD
             // Replaces the channel used by every operation; all later calls go through this
             // instance.
             com = new ServiceWrapper<IKBeAutraWCF>(valueA, valueB).Channel;
+            ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
