@@ -100,8 +100,7 @@ namespace KBeAutraWCF
 
         public object AS_GetProviderNames()
         {
-            var nombres = Filas(Comando("select name from sqlite_master where type = 'table' order by name"), -1);
-            return string.Join(",", nombres.Select(f => ((object[])f)[0]));
+            return string.Join(",", Primeros(Comando("select name from sqlite_master where type = 'table' order by name")));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
@@ -149,7 +148,12 @@ namespace KBeAutraWCF
 
         private object[] Columnas(string tabla)
         {
-            return Filas(Comando("select name from pragma_table_info(@p0)", tabla), -1).Select(f => ((object[])f)[0]).ToArray();
+            return Primeros(Comando("select name from pragma_table_info(@p0)", tabla));
+        }
+
+        private static object[] Primeros(SqliteCommand comando)
+        {
+            return Filas(comando, -1).Select(f => ((object[])f)[0]).ToArray();
         }
 
         /// <summary>
