@@ -134,16 +134,12 @@ namespace KBeAutraBD
                 if (_AS_ApplyUpdates == null) { return DBNull.Value; }
                 else { return _AS_ApplyUpdates; }
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
                 // TimeoutException does not derive from CommunicationException, so it needs its
-                // own catch to get the same reconnect and retry.
-                InicializaServer();
-
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (_AS_ApplyUpdates == null) { return DBNull.Value; }
-                else { return _AS_ApplyUpdates; }
+                // own catch. The server may still apply or have applied the delta, so it is not
+                // sent again: the caller gets the error with no reconnect, as in AS_Execute.
+                throw new COMException(te.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {

@@ -5,8 +5,11 @@ namespace KBeAutraBD.Tests
     using System.IO;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
     using KBeAutraWCF;
+    using Microsoft.Data.Sqlite;
     using Xunit;
 
     /// <summary>
@@ -121,6 +124,17 @@ namespace KBeAutraBD.Tests
             Assert.Equal(1, errores);
             Assert.Equal(new object[] { fallida }, (object[])resultado);
             Assert.Equal(2, Sql("select * from cargos").Length);
+
+            // A delta that times out while the server waits on a lock is not sent again.
+            using (var bloqueo = new SqliteConnection("Data Source=" + Path.Combine(carpeta, "nomina.db")))
+            {
+                bloqueo.Open();
+                new SqliteCommand("begin exclusive", bloqueo).ExecuteNonQuery();
+                var canal = (IContextChannel)typeof(KBeAutra).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kbe);
+                canal.OperationTimeout = TimeSpan.FromSeconds(1);
+                var ex = Assert.Throws<COMException>(() => kbe.AS_ApplyUpdates("cargos", new object[] { new object[] { 3L, "Gerente" } }, -1, out errores, ref owner));
+                Assert.EndsWith(Inactividad, ex.Message);
+            }
         }
 
         [Fact]
