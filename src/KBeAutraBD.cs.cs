@@ -84,7 +84,8 @@ namespace KBeAutraBD
             g_valueB = valueB;
 
             // Replaces the channel used by every operation; all later calls go through this
-            // instance.
+            // instance. The previous channel is aborted, so its connection is released.
+            if (com != null) { ((IClientChannel)com).Abort(); }
             com = new ServiceWrapper<IKBeAutraWCF>(valueA, valueB).Channel;
             ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
@@ -735,14 +736,16 @@ namespace KBeAutraBD
             {
                 // Close on a faulted channel throws CommunicationObjectFaultedException, so a
                 // faulted channel is aborted instead. Abort drops the connection without the close
-                // handshake.
+                // handshake; it also releases a channel whose Close fails.
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    try { ((IClientChannel)com).Close(); }
+                    catch (CommunicationException) { ((IClientChannel)com).Abort(); }
+                    catch (TimeoutException) { ((IClientChannel)com).Abort(); }
                 }
             }
         }
