@@ -13,9 +13,9 @@ namespace KBeAutraBD
         ///<summary>
         /// Parámetros de conexión y creación de instancia del servidor
         ///</summary>
-        ///<param name="valueA">Servidor</param>
-        ///<param name="valueB">Base de Datos</param>
-        void Set_Appserver(string valueA, string valueB);
+        ///<param name="pStServidor">Servidor</param>
+        ///<param name="pStBaseDatos">Base de Datos</param>
+        void Set_Appserver(string pStServidor, string pStBaseDatos);
 
         ///<summary>
         /// Realiza la validación del login del usuario

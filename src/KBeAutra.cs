@@ -35,8 +35,8 @@ namespace KBeAutraBD
         /// Connection values from the last Set_Appserver call, reused by InicializaServer to
         /// rebuild the channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_baseDatos;
         /// <summary>
         /// Text sent to COM callers after a timeout or a dropped connection on operations that are
         /// not retried.
@@ -60,7 +60,7 @@ namespace KBeAutraBD
         private void InicializaServer()
         {
             // Needs Set_Appserver to have been called once, or both values are null here.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_baseDatos);
 
             // ProgramLogin does not throw on a communication failure or a timeout; it returns 0.
             // So a relogin that cannot reach the server does not stop here, and the caller's retry
@@ -74,19 +74,19 @@ namespace KBeAutraBD
         /// <summary>
         /// Parámetros de conexión y creación de instancia del servidor	
         /// </summary>
-		/// <param name="valueA"></param>
-		/// <param name="valueB"></param>
-        public void Set_Appserver(string valueA, string valueB)
+		/// <param name="pStServidor"></param>
+		/// <param name="pStBaseDatos"></param>
+        public void Set_Appserver(string pStServidor, string pStBaseDatos)
         {
             // Stored before the channel is created, so a later reconnect uses the same connection
             // values.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_baseDatos = pStBaseDatos;
 
             // Replaces the channel used by every operation; all later calls go through this
             // instance. The previous channel is aborted, so its connection is released.
             if (com != null) { ((IClientChannel)com).Abort(); }
-            com = new ServiceWrapper<IKBeAutraWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKBeAutraWCF>(pStServidor, pStBaseDatos).Channel;
             ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
