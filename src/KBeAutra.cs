@@ -41,7 +41,7 @@ namespace KBeAutraBD
         /// Text sent to COM callers after a timeout or a dropped connection on operations that are
         /// not retried.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Es necesario un constructor explícito para cada clase de servidor que exponga una interfaz
@@ -140,7 +140,7 @@ namespace KBeAutraBD
                 // TimeoutException does not derive from CommunicationException, so it needs its
                 // own catch. The server may still apply or have applied the delta, so it is not
                 // sent again: the caller gets the error with no reconnect, as in AS_Execute.
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -262,7 +262,7 @@ namespace KBeAutraBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace KBeAutraBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -327,7 +327,7 @@ namespace KBeAutraBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -363,7 +363,7 @@ namespace KBeAutraBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -397,7 +397,7 @@ namespace KBeAutraBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -493,11 +493,11 @@ namespace KBeAutraBD
             {
                 // No reconnect here. The caller gets the type name followed directly by the fixed
                 // timeout text, and the original message is dropped.
-                throw new COMException(ce.GetType().FullName + this.Message);
+                throw new COMException(ce.GetType().FullName + this.MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + this.Message);
+                throw new COMException(te.GetType().FullName + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -523,11 +523,11 @@ namespace KBeAutraBD
             {
                 // Two spaces separate the type name and the text in this method and the ones after
                 // it, unlike the methods above.
-                throw new COMException(ce.GetType().FullName + "  " + this.Message);
+                throw new COMException(ce.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + this.Message);
+                throw new COMException(te.GetType().FullName + "  " + this.MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -551,11 +551,11 @@ namespace KBeAutraBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -591,11 +591,11 @@ namespace KBeAutraBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -624,11 +624,11 @@ namespace KBeAutraBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -656,11 +656,11 @@ namespace KBeAutraBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
