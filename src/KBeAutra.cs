@@ -109,19 +109,19 @@ namespace KBeAutraBD
             // CommunicationException, so it must be caught first. Otherwise a server-side error
             // would be treated as a lost connection and would trigger a reconnect and a second
             // call.
-            object _AS_ApplyUpdates;
+            object resultado;
             try
             {
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // COM variants cannot carry a null object, so a null result goes back to the
                 // client as DBNull.Value.
-                if (_AS_ApplyUpdates == null) { return DBNull.Value; }
-                else { return _AS_ApplyUpdates; }
+                if (resultado == null) { return DBNull.Value; }
+                else { return resultado; }
             }
-            catch (FaultException ea)
+            catch (FaultException fe)
             {
-                throw new COMException(ea.Message);
+                throw new COMException(fe.Message);
             }
             catch (CommunicationException)
             {
@@ -130,10 +130,10 @@ namespace KBeAutraBD
                 // COMException.
                 InicializaServer();
 
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (_AS_ApplyUpdates == null) { return DBNull.Value; }
-                else { return _AS_ApplyUpdates; }
+                if (resultado == null) { return DBNull.Value; }
+                else { return resultado; }
             }
             catch (TimeoutException te)
             {
@@ -171,7 +171,7 @@ namespace KBeAutraBD
 
             object[] _Params;
 
-            object _AS_GetRecords;
+            object resultado;
 
             // The WCF contract takes object[]. Any scalar (string, number, null) is wrapped in a
             // one-element array, e.g. 5 becomes {5}.
@@ -186,16 +186,16 @@ namespace KBeAutraBD
             {
                 // Params is the COM ref parameter, so the parameters the server returns in _Params
                 // are never copied back to the caller.
-                _AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
 
                 // Para casos en los que Params es utilizado de forma inadecuada
                 // String, Nothing, Integer, Double
                 Params = "";
-                return _AS_GetRecords;
+                return resultado;
             }
-            catch (FaultException ea)
+            catch (FaultException fe)
             {
-                throw new COMException(ea.Message);
+                throw new COMException(fe.Message);
             }
             catch (CommunicationException)
             {
@@ -203,19 +203,19 @@ namespace KBeAutraBD
 
                 // The retry reuses _Params as built above; a failed call does not assign ref or
                 // out values.
-                _AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
 
                 Params = "";
-                return _AS_GetRecords;
+                return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
 
-                _AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _Params, ref OwnerData);
 
                 Params = "";
-                return _AS_GetRecords;
+                return resultado;
             }
             catch (Exception ex)
             {
