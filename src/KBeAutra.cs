@@ -3,7 +3,6 @@ namespace KBeAutraBD
     using System;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
-    using System.ServiceModel.Description;
     using Midas;
     using KactusDiscovery;
     using KBeAutraBD.ServiceReference;
@@ -175,7 +174,7 @@ namespace KBeAutraBD
 
             // The WCF contract takes object[]. Any scalar (string, number, null) is wrapped in a
             // one-element array, e.g. 5 becomes {5}.
-            if (Params is object[] && !(Params is DBNull) == true) { _Params = (object[])Params; }
+            if (Params is object[]) { _Params = (object[])Params; }
             else
             {
                 _Params = new object[1];
@@ -615,8 +614,7 @@ namespace KBeAutraBD
                 // pDataIN must be an object[]. DBNull is not converted here, unlike in Generic.
                 object[] pStDataIN = (object[])pDataIN;
 
-                int resultado = com.GenerarRMT(pStDataIN);
-                return resultado;
+                return com.GenerarRMT(pStDataIN);
             }
             catch (FaultException fe)
             {
@@ -698,28 +696,26 @@ namespace KBeAutraBD
             catch (CommunicationException)
             {
                 // Reconnect and log in again, then run the query once more. The input is cast
-                // again because the locals from the try block are not in scope here.
+                // again because the compiler does not count the cast in the try block as done.
                 InicializaServer();
 
-                object[] pStDataIN1 = (object[])pDataIN;
-                object[] pStDataOUT1;
+                pStDataIN = (object[])pDataIN;
                 // If this retry fails, the exception propagates unwrapped.
-                int resultado1 = com.EjecutarSQL(pStDataIN1, out pStDataOUT1, out pStError);
+                resultado = com.EjecutarSQL(pStDataIN, out pStDataOUT, out pStError);
 
-                pDataOUT = pStDataOUT1;
-                return resultado1;
+                pDataOUT = pStDataOUT;
+                return resultado;
             }
             catch (TimeoutException)
             {
                 // Timeouts get the same single reconnect and retry as a lost connection.
                 InicializaServer();
 
-                object[] pStDataIN2 = (object[])pDataIN;
-                object[] pStDataOUT2;
-                int resultado2 = com.EjecutarSQL(pStDataIN2, out pStDataOUT2, out pStError);
+                pStDataIN = (object[])pDataIN;
+                resultado = com.EjecutarSQL(pStDataIN, out pStDataOUT, out pStError);
 
-                pDataOUT = pStDataOUT2;
-                return resultado2;
+                pDataOUT = pStDataOUT;
+                return resultado;
             }
             catch (Exception ex)
             {
