@@ -13,7 +13,7 @@ namespace KBeAutraBD.Tests
     using Xunit;
 
     /// <summary>
-    /// Each job of KBeAutra, through the WCF channel, against the stand-in application server.
+    /// Each operation of KBeAutra, through the WCF channel, against the stand-in application server.
     /// </summary>
     public class KBeAutraTests : IDisposable
     {
